@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Text;
 using System.Windows.Forms;
 
@@ -30,7 +31,7 @@ internal static class SubtlyLauncher {
 
         var engineReady = File.Exists(enginePath);
         // An empty argument still quotes to "", so it is passed on rather than dropped.
-        var suppliedArguments = string.Join(" ", System.Linq.Enumerable.Select(args, Quote));
+        var suppliedArguments = string.Join(" ", args.Select(Quote));
         var arguments = "-NoLogo -NoProfile -ExecutionPolicy Bypass -File " + Quote(scriptPath) +
             (string.IsNullOrWhiteSpace(suppliedArguments) ? string.Empty : " " + suppliedArguments);
 
